@@ -497,7 +497,7 @@ namespace DomeShift
                 ? .49f + .39f * Mathf.Sin(p.x * .64f + p.y * .47f + terrain.Phase)
                 : .39f + .27f * Mathf.Sin(p.x * .30f + terrain.Phase) * Mathf.Cos(p.y * .32f);
             float nearest = float.PositiveInfinity;
-            foreach (var service in ServicePoints) nearest = Mathf.Min(nearest, (p - service).sqrMagnitude);
+            foreach (var point in ServicePoints) nearest = Mathf.Min(nearest, (p - point).sqrMagnitude);
             // For example, a point 3.5 from the nearest service point gives (3.5 - 2.4) / 2.2 =
             // 0.5, which the smoothstep leaves at 0.5.
             float serviceRing = (Mathf.Sqrt(nearest) - 2.4f) / 2.2f;
@@ -610,7 +610,7 @@ namespace DomeShift
         private void Tree(Vector2 p, float height, float width, string bark, string dark, string middle, string bright, float rootHeight = 0)
         {
             float y = SurfaceY(p) + rootHeight;
-            var root = At(p, y), crown = root + Vector3.up * (height * .65f);
+            Vector3 root = At(p, y), crown = root + Vector3.up * (height * .65f);
             // Trunk thickness is clamped to 0.2..0.53.
             Bar(Prism, bark, root, crown, Mathf.Clamp(width * .226f, .2f, .53f));
             var rotation = Spin();

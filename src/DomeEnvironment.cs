@@ -108,6 +108,13 @@ namespace DomeShift
 
         internal Transform BuildForGame() => Build(preview: false);
 
+        // In edit mode the preview is built when the component is enabled: scene opened, scripts
+        // reloaded or component added. In play mode DomeGame.Awake builds the dome instead.
+        private void OnEnable()
+        {
+            if (!Application.IsPlaying(gameObject) && showScenePreview) Build(preview: true);
+        }
+
         /// <summary>
         /// Points are in the unscaled 86 by 64 layout. The 0.8 margin keeps walkers off the walls,
         /// and the |x| + |y| limit cuts off the corners: (42, 31) sums to 73 and is refused.
