@@ -108,8 +108,10 @@ namespace DomeShift
 
         internal Transform BuildForGame() => Build(preview: false);
 
-        // In edit mode the preview is built when the component is enabled: scene opened, scripts
-        // reloaded or component added. In play mode DomeGame.Awake builds the dome instead.
+        /// <summary>
+        /// In edit mode the preview is built when the component is enabled: scene opened, scripts
+        /// reloaded or component added. In play mode DomeGame.Awake builds the dome instead.
+        /// </summary>
         private void OnEnable()
         {
             if (!Application.IsPlaying(gameObject) && showScenePreview) Build(preview: true);

@@ -68,7 +68,8 @@ static class Program
                 foreach (var key in pressed) StandIn.Release(key);
                 return;
             case "hold":
-                if (words.Length < 3 || !Seconds(words[words.Length - 1], out float holding) || !Keys(words, 1, words.Length - 1, out var held)) return;
+                if (words.Length < 3) { Console.WriteLine("usage: hold KEY... SECONDS"); return; }
+                if (!Seconds(words[words.Length - 1], out float holding) || !Keys(words, 1, words.Length - 1, out var held)) return;
                 foreach (var key in held) StandIn.Press(key);
                 Run(Frames(holding));
                 foreach (var key in held) StandIn.Release(key);

@@ -205,7 +205,6 @@ namespace UnityEngine
         public float yMax => y + height;
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
         public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        public override string ToString() => $"({x:0}, {y:0}, {width:0}, {height:0})";
     }
 
     public struct Color

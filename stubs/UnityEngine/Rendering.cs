@@ -61,11 +61,9 @@ namespace UnityEngine
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetFloat(string property, float value) => floats[property] = value;
-        public float GetFloat(string property) => floats.TryGetValue(property, out var value) ? value : 0f;
         public void SetColor(string property, Color value) => colors[property] = value;
         public Color GetColor(string property) => colors.TryGetValue(property, out var value) ? value : Color.white;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public sealed class Mesh : Object
@@ -74,7 +72,6 @@ namespace UnityEngine
         int[] indices = new int[0];
         public IndexFormat indexFormat { get; set; }
         public Vector3[] vertices => (Vector3[])points.Clone();
-        public Vector3[] normals => (Vector3[])directions.Clone();
         public int[] triangles => (int[])indices.Clone();
         public int vertexCount => points.Length;
 
@@ -173,7 +170,6 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int channels { get; private set; }
         public int frequency { get; private set; }
-        public float length => samples / (float)frequency;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };

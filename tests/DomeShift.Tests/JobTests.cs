@@ -274,6 +274,7 @@ namespace DomeShift.Tests
             Assert.False(game.Muted);
             Press(KeyCode.X);
             Assert.Equal(new[] { "Shift start" }, StandIn.Sounds);
+            System.IO.File.Delete(preferences);
         }
 
         [Fact]
