@@ -144,7 +144,6 @@ static class Program
     {
         for (int i = 0; i < frames; i++)
         {
-            if (i > 0 || heard == 0) Heard();
             StandIn.RunFrame(Frame);
             Heard();
         }
