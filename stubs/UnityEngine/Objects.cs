@@ -136,9 +136,8 @@ namespace UnityEngine
             if (destroyed) return;
             foreach (var component in components.ToArray()) component.DestroyNow();
             foreach (var child in transform.children.ToArray()) child.gameObject.DestroyNow();
-            transform.SetParent(null, false);
-            StandIn.roots.Remove(transform);
             destroyed = true;
+            transform.SetParent(null, false);
         }
     }
 
@@ -197,14 +196,18 @@ namespace UnityEngine
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
-            Vector3 position = this.position;
-            Quaternion rotation = this.rotation;
+            if (worldPositionStays)
+            {
+                Vector3 position = this.position;
+                Quaternion rotation = this.rotation;
+                SetParent(newParent, false);
+                this.position = position;
+                this.rotation = rotation;
+                return;
+            }
             if (parent != null) parent.children.Remove(this); else StandIn.roots.Remove(this);
             parent = newParent;
             if (parent != null) parent.children.Add(this); else if (!gameObject.destroyed) StandIn.roots.Add(this);
-            if (!worldPositionStays) return;
-            this.position = position;
-            this.rotation = rotation;
         }
 
         public Vector3 position
