@@ -199,14 +199,13 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public bool mute { get; set; }
         public bool loop { get; set; }
-        public bool isPlaying { get; private set; }
 
         public void Play()
         {
-            isPlaying = clip != null;
-            if (isPlaying) StandIn.started.Add((this, clip));
+            if (clip != null) StandIn.started.Add((this, clip));
         }
 
-        public void Stop() => isPlaying = false;
+        /// <summary>Nothing is playing aloud, so there is nothing to stop.</summary>
+        public void Stop() { }
     }
 }
