@@ -468,8 +468,8 @@ namespace DomeShift
                 // already repaired, so neither can be picked up again.
                 if (i >= PartNames.Length && i < Airlock)
                 {
-                    int carriedPart = i - PartNames.Length;
-                    if (Carried == carriedPart || IsRepaired(carriedPart))
+                    int part = i - PartNames.Length;
+                    if (Carried == part || IsRepaired(part))
                         continue;
                 }
                 // Squared distances are compared against squared ranges, which avoids a square
@@ -606,9 +606,9 @@ namespace DomeShift
         void DrawMarker(int index, string label, Color accent, float scale)
         {
             var site = DomeEnvironment.Site(index);
-            var world = environmentRoot.TransformPoint(
+            var worldPoint = environmentRoot.TransformPoint(
                 new Vector3(site.x, environment.SurfaceY(site) + MarkerHeights[index], site.y));
-            Vector3 screen = domeCamera.WorldToScreenPoint(world);
+            Vector3 screen = domeCamera.WorldToScreenPoint(worldPoint);
             // Skips points behind the camera (z ≤ 0) or within 2 pixels of the screen edge.
             if (screen.z <= 0f || screen.x < 2f || screen.x > Screen.width - 2f
                 || screen.y < 2f || screen.y > Screen.height - 2f)
@@ -622,12 +622,12 @@ namespace DomeShift
 
             // The nearby point is highlighted: its box is filled with the accent color and the
             // text is dark.
-            bool mostObvious = index == nearby;
-            GUI.color = mostObvious ? accent : (Color)new Color32(27, 39, 49, 235);
+            bool highlighted = index == nearby;
+            GUI.color = highlighted ? accent : new Color32(27, 39, 49, 235);
             GUI.DrawTexture(box, Texture2D.whiteTexture);
             GUI.color = accent;
             GUI.DrawTexture(new Rect(box.x, box.y, 3f * scale, box.height), Texture2D.whiteTexture);
-            GUI.color = mostObvious ? new Color32(27, 39, 49, 255) : new Color32(241, 249, 244, 255);
+            GUI.color = highlighted ? new Color32(27, 39, 49, 255) : new Color32(241, 249, 244, 255);
             GUI.Label(box, label, markerStyle);
         }
     }
