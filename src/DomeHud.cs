@@ -191,13 +191,13 @@ if(carrying)DrawStationIcon(rect.x+15,rect.y+35,carried,StationColors[carried]);
 Label(new Rect(rect.x+(carrying?39:14),rect.y+27,rect.width-49,30),carrying?Supplies[carried]:"Empty",item,carrying?Ink:MutedInk);}
 
 private void DrawShiftCard(DomeGame game,float width,float height)
-{Fill(new Rect(0,0,width,height),Overlay);bool won=game.Phase==GamePhase.Won,paused=game.Phase==GamePhase.Paused,sightseeing=!paused||game.Exploring;float cardHeight=sightseeing?352:294;Rect card=new Rect((width-434)*.5f,(height-cardHeight)*.5f,434,cardHeight);DrawPanel(card);Color accent=won?Mint:paused?Amber:Alarm;Fill(new Rect(card.x,card.y,card.width,4),accent);float x=card.x+26;
+{Fill(new Rect(0,0,width,height),Overlay);bool won=game.Phase==GamePhase.Won,paused=game.Phase==GamePhase.Paused,canChooseCharacter=!paused||game.Exploring;float cardHeight=canChooseCharacter?352:294;Rect card=new Rect((width-434)*.5f,(height-cardHeight)*.5f,434,cardHeight);DrawPanel(card);Color accent=won?Mint:paused?Amber:Alarm;Fill(new Rect(card.x,card.y,card.width,4),accent);float x=card.x+26;
 Label(new Rect(x,card.y+23,300,20),paused?"SHIFT CONTROL":"SHIFT REPORT",tag,accent);Label(new Rect(x,card.y+46,380,58),paused?"Taking a break?":won?"You made it out.":"Lockdown.",headline,Ink);
 if(paused){string detail=game.Exploring?DomeEnvironment.RegionName(game.CurrentRegion):"The shift clock is paused.";Label(new Rect(x,card.y+106,380,48),detail,body,MutedInk);}
 else{DrawStat(new Rect(x,card.y+113,187,63),"STATIONS ONLINE",Progress[CountRepairs(game.RepairedMask)]);DrawStat(new Rect(x+195,card.y+113,187,63),"TIME LEFT",TimeText(game.TimeLeft));}
 string retry=game.Character==PlayableCharacter.Bud?"RETRY AS BUD":"RETRY AS DOYLE";
 if(ActionButton(new Rect(x,card.y+198,382,50),paused?"RESUME SHIFT":retry,"ENTER")){if(paused)game.Resume();else game.Restart();}
-if(sightseeing&&SecondaryButton(new Rect(x,card.y+261,382,42),paused?"Return to title":"Change character","B",24))game.ChooseCharacter();
+if(canChooseCharacter&&SecondaryButton(new Rect(x,card.y+261,382,42),paused?"Return to title":"Change character","B",24))game.ChooseCharacter();
 // The key hint narrows to 90 when the fullscreen button shares its row.
 bool fullscreenInCard=paused&&game.CanToggleFullscreen;Label(new Rect(x,card.yMax-38,fullscreenInCard?90:226,24),paused?"ESC   Resume":"R   Retry shift",tag,MutedInk);
 if(fullscreenInCard)DrawFullscreenButton(game,new Rect(x+94,card.yMax-39,154,25));DrawSoundButton(game,new Rect(card.xMax-151,card.yMax-39,125,25));}
