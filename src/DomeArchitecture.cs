@@ -63,14 +63,14 @@ namespace DomeShift
         static Vector2[] ClipCorners(Vector2[] points)
         {
             Vector2[] diagonals = { new Vector2(1, 1), new Vector2(1, -1), new Vector2(-1, 1), new Vector2(-1, -1) };
-            foreach (var mask in diagonals)
+            foreach (var diagonal in diagonals)
             {
                 var next = new List<Vector2>(points.Length + 1);
                 var previous = points[points.Length - 1];
-                float previousDistance = CornerLimit - Vector2.Dot(mask, previous);
+                float previousDistance = CornerLimit - Vector2.Dot(diagonal, previous);
                 foreach (var candidate in points)
                 {
-                    float distance = CornerLimit - Vector2.Dot(mask, candidate);
+                    float distance = CornerLimit - Vector2.Dot(diagonal, candidate);
                     if (previousDistance < 0f != distance < 0f)
                     {
                         // The two distances have opposite signs here, so f lies in (0, 1]. From
@@ -139,7 +139,7 @@ namespace DomeShift
             {
                 var gallery = new Geometry(); var guide = new Geometry(); var service = new Geometry();
                 var stone = new Geometry(); var hardware = new Geometry(); var arrival = new Geometry();
-                var visible = Outline(43f, 32f, CornerLimit);
+                var visible = Outline(DomeEnvironment.HalfWidth, DomeEnvironment.HalfDepth, CornerLimit);
 
                 // Three nested ground aprons give the building a natural desert
                 // podium instead of stopping at a service skirt.
@@ -313,7 +313,7 @@ namespace DomeShift
                         float y0 = row / (float)rows, y1 = (row + 1) / (float)rows;
                         var rowStart = Vector3.Lerp(lowerA, upperA, y0);
                         var rowEnd = Vector3.Lerp(lowerB, upperB, y0);
-                        var nextUpper = Vector3.Lerp(lowerB, upperB, y1);
+                        var upperEnd = Vector3.Lerp(lowerB, upperB, y1);
                         var upperStart = Vector3.Lerp(lowerA, upperA, y1);
                         if (row > 0) detail.Beam(rowStart, rowEnd, 0.13f, 0.115f);
                         for (int span = 0; span < segments; span++)
@@ -321,8 +321,8 @@ namespace DomeShift
                             float x0 = span / (float)segments, x1 = (span + 1) / (float)segments;
                             var p0 = Vector3.Lerp(rowStart, rowEnd, x0);
                             var p1 = Vector3.Lerp(rowStart, rowEnd, x1);
-                            var upperP1 = Vector3.Lerp(upperStart, nextUpper, x1);
-                            var upperP0 = Vector3.Lerp(upperStart, nextUpper, x0);
+                            var upperP1 = Vector3.Lerp(upperStart, upperEnd, x1);
+                            var upperP0 = Vector3.Lerp(upperStart, upperEnd, x0);
                             // Span 0's post would lie on the corner rafter already drawn for this
                             // edge.
                             if (span > 0) detail.Beam(p0, upperP0, 0.105f, 0.102f);
@@ -396,14 +396,14 @@ namespace DomeShift
                 // Fills the vertical step between two neighbouring eaves, with posts only at
                 // interior divisions. Equal eaves would give a zero-height pane and no posts,
                 // because zero-length beams are dropped.
-                float lowEave = Mathf.Min(left, right) * heightScale, high = Mathf.Max(left, right) * heightScale;
+                float low = Mathf.Min(left, right) * heightScale, high = Mathf.Max(left, right) * heightScale;
                 int segments = Mathf.Max(1, Mathf.RoundToInt(bays * Vector2.Distance(start, end) / 28f));
                 for (int index = 1; index < segments; index++)
                 {
                     var point = Vector2.Lerp(start, end, index / (float)segments);
-                    detail.Beam(World(point, lowEave), World(point, high), 0.12f, 0.12f);
+                    detail.Beam(World(point, low), World(point, high), 0.12f, 0.12f);
                 }
-                if (glass != null) panes.Quad(World(start, lowEave), World(end, lowEave), World(end, high), World(start, high), true);
+                if (glass != null) panes.Quad(World(start, low), World(end, low), World(end, high), World(start, high), true);
             }
 
             void Wall(Geometry structure, Geometry detail, Geometry panes, Vector2 start, Vector2 end, float height, float sill = 0.6f)
@@ -411,8 +411,8 @@ namespace DomeShift
                 // height arrives unscaled and is scaled here, while sill is already in world
                 // units. The middle rail sits 53% up: sill 0.6 and top 4.7 give 0.6 + 0.53 × 4.1 ≈
                 // 2.77.
-                var a = height * heightScale; var slotTop = Mathf.Lerp(sill, a, 0.53f); int segments = Mathf.Max(1, Mathf.RoundToInt(bays * Vector2.Distance(start, end) / 28f));
-                structure.Beam(World(start, a), World(end, a), 0.27f, 0.24f);
+                var top = height * heightScale; var slotTop = Mathf.Lerp(sill, top, 0.53f); int segments = Mathf.Max(1, Mathf.RoundToInt(bays * Vector2.Distance(start, end) / 28f));
+                structure.Beam(World(start, top), World(end, top), 0.27f, 0.24f);
                 detail.Beam(World(start, slotTop), World(end, slotTop), 0.135f, 0.14f);
                 // Posts stand only at each span's start. In AddFacade the next wall's first post
                 // closes each end, since the walls run end to start around a closed loop.
@@ -420,7 +420,7 @@ namespace DomeShift
                 {
                     var p0 = Vector2.Lerp(start, end, segment / (float)segments);
                     var p1 = Vector2.Lerp(start, end, (segment + 1) / (float)segments);
-                    var low0 = World(p0, sill); var low1 = World(p1, sill); var high1 = World(p1, a); var high0 = World(p0, a);
+                    var low0 = World(p0, sill); var low1 = World(p1, sill); var high1 = World(p1, top); var high0 = World(p0, top);
                     structure.Beam(low0, high0, 0.22f, 0.26f);
                     // The continuous top rail is the main frame; alternating
                     // braces stiffen the fenestration without caging the volume.
@@ -432,17 +432,17 @@ namespace DomeShift
 
             void AddEntrySuperstructure(Geometry structure, Geometry detail, Geometry panes, Geometry cladding)
             {
-                float walls = 3.95f * heightScale;
-                cladding.Box(new Vector3(0f, walls + 0.13f, -34.55f), new Vector3(8.74f, 0.36f, 5.52f), Quaternion.identity);
+                float wallTop = 3.95f * heightScale;
+                cladding.Box(new Vector3(0f, wallTop + 0.13f, -34.55f), new Vector3(8.74f, 0.36f, 5.52f), Quaternion.identity);
                 foreach (float side in new[] { -1f, 1f })
                 {
                     float x = 4.12f * side;
-                    // Passed unscaled, so these walls top out at the same scaled height as walls.
+                    // Passed unscaled, so these walls top out at the same scaled height as wallTop.
                     Wall(structure, detail, panes, new Vector2(x, -37.18f), new Vector2(x, -31.95f), 3.95f);
-                    structure.Beam(new Vector3(x, 0.6f, -37.18f), new Vector3(x, walls, -37.18f), 0.34f, 0.34f);
+                    structure.Beam(new Vector3(x, 0.6f, -37.18f), new Vector3(x, wallTop, -37.18f), 0.34f, 0.34f);
                 }
-                structure.Beam(new Vector3(-4.21f, walls - 0.26f, -37.22f), new Vector3(4.21f, walls - 0.26f, -37.22f), 0.36f, 0.43f);
-                cladding.Box(new Vector3(0f, walls + 0.41f, -37.12f), new Vector3(7.2f, 0.3f, 0.42f), Quaternion.identity);
+                structure.Beam(new Vector3(-4.21f, wallTop - 0.26f, -37.22f), new Vector3(4.21f, wallTop - 0.26f, -37.22f), 0.36f, 0.43f);
+                cladding.Box(new Vector3(0f, wallTop + 0.41f, -37.12f), new Vector3(7.2f, 0.3f, 0.42f), Quaternion.identity);
             }
 
             Material Material(string name, string hex, float metallic, float smoothness)
@@ -561,9 +561,9 @@ namespace DomeShift
                 if (vertices.Count > 65535) mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
                 mesh.SetVertices(vertices); mesh.SetNormals(normals); mesh.SetTriangles(triangles, 0);
                 mesh.RecalculateBounds(); profile.Own(mesh);
-                var object_ = Group(parent, name).gameObject;
-                object_.AddComponent<MeshFilter>().sharedMesh = mesh;
-                var renderer = object_.AddComponent<MeshRenderer>();
+                var meshObject = Group(parent, name).gameObject;
+                meshObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+                var renderer = meshObject.AddComponent<MeshRenderer>();
                 renderer.sharedMaterial = material;
                 // The glass call passes shadow false, so panes neither cast nor receive shadows.
                 renderer.shadowCastingMode = shadow ? ShadowCastingMode.On : ShadowCastingMode.Off;
