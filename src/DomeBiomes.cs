@@ -204,21 +204,20 @@ namespace DomeShift
             AddBoardwalk(WalkDecks[4], true);
             CrossRails(WalkDecks[3], false, 15.5f, 21.5f);
             CrossRails(WalkDecks[3], false, 24.3f, 29.4f);
-            // Inside this lambda, root is the sampled point and hides the root transform field.
-            Scatter(DomeRegion.MangroveWetlands, Rect.MinMaxRect(17.35f, 16.4f, 39.4f, 29), 19, 2.1f, 1.35f, root =>
+            Scatter(DomeRegion.MangroveWetlands, Rect.MinMaxRect(17.35f, 16.4f, 39.4f, 29), 19, 2.1f, 1.35f, p =>
             {
                 float scale = Range(.76f, 1.28f);
-                Add(Crown, "#78966D", At(root, .22f), new Vector3(1.5f, .19f, 1.29f) * scale, Spin());
-                var crown = At(root, scale * .97f);
+                Add(Crown, "#78966D", At(p, .22f), new Vector3(1.5f, .19f, 1.29f) * scale, Spin());
+                var crown = At(p, scale * .97f);
                 for (int i = 0; i < 5; i++)
                 {
                     float angle = i * Mathf.PI * .4f;
                     // Five props sit at 72° steps, 0.75 × scale out from the centre, each running
                     // up to the crown.
-                    var prop = At(root + new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * scale * .75f, .17f);
+                    var prop = At(p + new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * scale * .75f, .17f);
                     Bar(Prism, "#775B4D", prop, crown, scale * .17f);
                 }
-                Tree(root, scale * 3.2f, scale * 1.22f, "#6C5143", "#5D845B", "#709762", "#84A865", .27f);
+                Tree(p, scale * 3.2f, scale * 1.22f, "#6C5143", "#5D845B", "#709762", "#84A865", .27f);
             });
             Scatter(DomeRegion.MangroveWetlands, bounds, 25, 1, 1, p => Rosette(p, Range(.42f, 1.02f), "#65875A", "#9BAC62"));
         }
@@ -389,9 +388,9 @@ namespace DomeShift
                 Add(Prism, "#688786", At(p, 1.75f), new Vector3(2.42f, .13f, 2.42f), Quaternion.identity);
                 AvoidTrunk(p, 1.39f);
             }
-            var intake = new[] { new Vector3(29.7f, .36f, -14.98f) };
+            var intake = new Vector3(29.7f, .36f, -14.98f);
             var end = new Vector3(37.65f, .36f, -14.98f);
-            Bar(Prism, "#A79B78", intake[0], end, .29f);
+            Bar(Prism, "#A79B78", intake, end, .29f);
         }
 
         private void CropBed(float x, float z, float length, int variety)
@@ -440,9 +439,9 @@ namespace DomeShift
             for (int i = 0; i < 8; i++)
             {
                 float angle = i * Mathf.PI / 4;
-                var shapeCore = At(p, 1.1f) + new Vector3(Mathf.Cos(angle) * 4.36f, 0, Mathf.Sin(angle) * 3.8f);
-                Add(Cube, "#617C7A", shapeCore, new Vector3(.39f, .79f, .5f), Quaternion.Euler(0, -i * 45, 0));
-                Add(Cube, "#D4BE82", shapeCore - Vector3.up * .12f, new Vector3(.48f, .1f, .53f), Quaternion.Euler(0, -i * 45, 0));
+                var post = At(p, 1.1f) + new Vector3(Mathf.Cos(angle) * 4.36f, 0, Mathf.Sin(angle) * 3.8f);
+                Add(Cube, "#617C7A", post, new Vector3(.39f, .79f, .5f), Quaternion.Euler(0, -i * 45, 0));
+                Add(Cube, "#D4BE82", post - Vector3.up * .12f, new Vector3(.48f, .1f, .53f), Quaternion.Euler(0, -i * 45, 0));
             }
             Block(p, 4.45f, 3.94f);
         }
@@ -512,7 +511,7 @@ namespace DomeShift
         private static bool WithinOutline(Vector2 p)
         {
             float x = Mathf.Abs(p.x), z = Mathf.Abs(p.y);
-            return x <= 43 && z <= 32 && x + z <= 68;
+            return x <= DomeEnvironment.HalfWidth && z <= DomeEnvironment.HalfDepth && x + z <= 68;
         }
 
         private static bool NearService(Vector2 p, float distance)
